@@ -456,7 +456,7 @@ namespace LANNOTRA
             lstAbout.Items.Add(Protocol.assemName + ".dll Version :" + Protocol.assemVer);
             lstAbout.Items.Add(ioConfig.assemName + ".dll Version :" + ioConfig.assemVer);
             if (gIO.isRemote)
-                lstAbout.Items.Add(iniCtrl.assemName + ".dll Version :" + iniCtrl.assemName);
+                lstAbout.Items.Add(iniCtrl.assemName + ".dll Version :" + iniCtrl.assemVer);
         }
 
         private void btnExit_Click(object sender, EventArgs e)

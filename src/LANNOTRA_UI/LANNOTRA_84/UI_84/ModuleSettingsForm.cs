@@ -395,6 +395,9 @@ namespace LANNOTRA
 
                     break;
             }
+            if (gIO.module.autoConfig && (!gIO.isOffline))  // keep the lock that ConfigID set
+                btnPreset[chIndex].Enabled = ckbFilterState[chIndex].Enabled = btnSetFilter[chIndex].Enabled =
+                    ckbCntEN[chIndex].Enabled = ckbStopOnOverflow[chIndex].Enabled = cboFreqMode[chIndex].Enabled = false;
         }
         private void GetChPresetMax(short chIndex)
         {
@@ -432,7 +435,7 @@ namespace LANNOTRA
             dbg = new CmdDebug("GetChMax_" + chIndex.ToString());
             status = CFProtocol.GetMaxCounter_CF(gIO, ref dbg,
                                     chIndex, ref lMax);
-            if (status == CFProtocol.NoError)
+            if (status == CFProtocol.NoError && txtMax[chIndex].Enabled)
             {
                 txtMax[chIndex].Text = lMax.ToString();
             }
@@ -469,9 +472,12 @@ namespace LANNOTRA
             status = CFProtocol.SetPresetCounterValue_CF(gIO, ref dbg, i, 
                                                          System.Convert.ToUInt32(txtPreset[i].Text));
 
-            dbg = new CmdDebug("SetChMax_" + i.ToString());
-            status = CFProtocol.SetMaxCounter_CF(gIO, ref dbg, i, 
-                                                 System.Convert.ToUInt32(txtMax[i].Text));
+            if (txtMax[i].Enabled)
+            {
+                dbg = new CmdDebug("SetChMax_" + i.ToString());
+                status = CFProtocol.SetMaxCounter_CF(gIO, ref dbg, i, 
+                                                     System.Convert.ToUInt32(txtMax[i].Text));
+            }
             if (status == CFProtocol.NoError)
                 GetChPresetMax(i);
         }
