@@ -64,6 +64,8 @@ namespace UI_84.Tests
         [Fact]
         public void ChannelMode_PairModesSetBothChannels_AndDisableWhatDoesNotApply()
         {
+            device.Preset[3] = 33;
+            device.FilterTime[3] = 20;
             Run(io, false,
                 f => Get<ComboBox>(f, "cboChMode3").SelectedIndex = 3,
                 f =>
@@ -81,6 +83,12 @@ namespace UI_84.Tests
                     Assert.False(Get<Button>(f, "btnClr2").Enabled);
                     Assert.False(Get<TextBox>(f, "txtPreset3").Enabled);
                     Assert.True(Get<ComboBox>(f, "cboFreqMode3").Enabled);
+                    Get<ComboBox>(f, "cboChMode3").SelectedIndex = 2;
+                },
+                f =>
+                {
+                    Assert.Equal("33", Text(f, "txtPreset3"));
+                    Assert.Equal("20", Text(f, "txtLPF3"));
                 });
         }
 
@@ -123,10 +131,18 @@ namespace UI_84.Tests
         {
             Run(io, false, f =>
             {
-                Get<TextBox>(f, "txtFreqTimeout").Text = "300";
+                Get<TextBox>(f, "txtFreqTimeout").Text = "70000";
                 Click(f, "btnFreqTimeout");
                 Assert.Equal(255, device.FreqTimeout);
                 Assert.Equal("255", Text(f, "txtFreqTimeout"));
+
+                Get<TextBox>(f, "txtFreqTimeout").Text = "-5";
+                Click(f, "btnFreqTimeout");
+                Assert.Equal(0, device.FreqTimeout);
+
+                Get<TextBox>(f, "txtFreqTimeout").Text = "abc";
+                Click(f, "btnFreqTimeout");
+                Assert.Equal("0", Text(f, "txtFreqTimeout"));
             });
         }
 
@@ -149,6 +165,12 @@ namespace UI_84.Tests
                 Assert.Equal(UInt32.MaxValue, device.Max[7]);
                 Assert.Equal("42", Text(f, "txtPreset7"));
                 Assert.Equal("none", Text(f, "txtMax7"));
+
+                Get<TextBox>(f, "txtPreset1").Text = "";
+                Get<TextBox>(f, "txtMax1").Text = "9";
+                Click(f, "btnPresetMax1");
+                Assert.Equal(5000u, device.Max[1]);
+                Assert.Equal("100", Text(f, "txtPreset1"));
             });
         }
 
@@ -205,11 +227,20 @@ namespace UI_84.Tests
         [Fact]
         public void LowPassFilterTime_AboveMaximumIsSentAs65535()
         {
+            device.FilterTime[2] = 9;
             Run(io, false, f =>
             {
                 Get<TextBox>(f, "txtLPF1").Text = "70000";
                 Click(f, "btnLPF1");
                 Assert.Equal(65535, device.FilterTime[1]);
+                Assert.Equal("65535", Text(f, "txtLPF1"));
+
+                Get<TextBox>(f, "txtLPF2").Text = "-3";
+                Click(f, "btnLPF2");
+                Assert.Equal(0, device.FilterTime[2]);
+
+                Get<TextBox>(f, "txtLPF1").Text = "";
+                Click(f, "btnLPF1");
                 Assert.Equal("65535", Text(f, "txtLPF1"));
             });
         }
@@ -302,6 +333,15 @@ namespace UI_84.Tests
                 Assert.Equal(6, lines.Length);
                 Assert.StartsWith("UI_84.dll Version :", lines[0]);
                 Assert.All(lines, l => Assert.Matches(@"^\w+\.dll Version :\d+\.\d+\.\d+\.\d+$", l));
+            });
+
+            // a remote 87K unit has no comment control: its five lines, and Load goes on to the channels
+            io.module.ru87K = true;
+            device.ChTypeCode[5] = Protocol.CH_M_PERIOD;
+            Run(io, false, f =>
+            {
+                Assert.Equal(5, Get<ListBox>(f, "lstAbout").Items.Count);
+                Assert.Equal(1, Get<ComboBox>(f, "cboChMode5").SelectedIndex);
             });
         }
 

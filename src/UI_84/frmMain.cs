@@ -56,7 +56,7 @@ namespace LANNOTRA
                 byte input = 0;
                 short _Result = 0;
 
-                if (gIO.isRemote)
+                if (gIO.isRemote && iniCtrl != null)
                     iniCtrl.ToRemote();
                 else
                 {

@@ -455,7 +455,7 @@ namespace LANNOTRA
             lstAbout.Items.Add(Utility.assemName + ".dll Version :" + Utility.assemVer);
             lstAbout.Items.Add(Protocol.assemName + ".dll Version :" + Protocol.assemVer);
             lstAbout.Items.Add(ioConfig.assemName + ".dll Version :" + ioConfig.assemVer);
-            if (gIO.isRemote)
+            if (gIO.isRemote && iniCtrl != null)
                 lstAbout.Items.Add(iniCtrl.assemName + ".dll Version :" + iniCtrl.assemVer);
         }
 
@@ -709,9 +709,10 @@ namespace LANNOTRA
                 {
                     RunMonitor();
                 }
-                catch (System.Exception)
+                catch (System.Exception err)
                 {
                     runFlag = false;
+                    EventCenter.Raise(err.Message, "Exception at RunMonitor");
                 }
             }
         }

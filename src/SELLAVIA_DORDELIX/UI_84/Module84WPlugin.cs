@@ -10,11 +10,10 @@ namespace LANNOTRA
         {
             try
             {
-                ModuleSettingsForm frm = new ModuleSettingsForm(io, ifOffline);
+                using (ModuleSettingsForm frm = new ModuleSettingsForm(io, ifOffline))
                 if (frm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                 }
-                frm.Dispose();
 
             }
             catch (Exception e)

@@ -211,7 +211,8 @@ namespace LANNOTRA
             CmdDebug dbg = new CmdDebug("GetChCounterMode");
             
             status = Protocol.GetChTypeCode(gIO, ref dbg, chIndex, ref bChType);
-            useChTypeCode[chIndex] = bChType;
+            if (status == Protocol.NoError)
+                useChTypeCode[chIndex] = bChType;
 
             switch (bChType)
             {
@@ -389,6 +390,8 @@ namespace LANNOTRA
 
                     txtMax[chIndex].Enabled = false;
                     txtMax[chIndex].Text = "none";
+                    GetChPresetMax(chIndex);
+                    GetFilterTime(chIndex);
                     ckbStopOnOverflow[chIndex].Enabled = false;
 
                     cboFreqMode[chIndex].Enabled = false;
@@ -463,20 +466,24 @@ namespace LANNOTRA
                                    txtMax7, 
                                };
             short i, status;
+            uint lPreset, lMax = 0;
             CmdDebug dbg;
 
             i = Int16.Parse(((Control)sender).Tag.ToString());
             status = CFProtocol.NoError;
+            if (!UInt32.TryParse(txtPreset[i].Text, out lPreset) || (txtMax[i].Enabled && !UInt32.TryParse(txtMax[i].Text, out lMax)))
+            {
+                GetChPresetMax(i);  // not a number: show the module's values again
+                return;
+            }
 
             dbg = new CmdDebug("SetChPreset_" + i.ToString());
-            status = CFProtocol.SetPresetCounterValue_CF(gIO, ref dbg, i, 
-                                                         System.Convert.ToUInt32(txtPreset[i].Text));
+            status = CFProtocol.SetPresetCounterValue_CF(gIO, ref dbg, i, lPreset);
 
             if (txtMax[i].Enabled)
             {
                 dbg = new CmdDebug("SetChMax_" + i.ToString());
-                status = CFProtocol.SetMaxCounter_CF(gIO, ref dbg, i, 
-                                                     System.Convert.ToUInt32(txtMax[i].Text));
+                status = CFProtocol.SetMaxCounter_CF(gIO, ref dbg, i, lMax);
             }
             if (status == CFProtocol.NoError)
                 GetChPresetMax(i);
@@ -822,10 +829,15 @@ namespace LANNOTRA
 
             CmdDebug dbg = new CmdDebug("SetChFilterTime_" + chIndex.ToString());
 
-			if(System.Convert.ToInt32(txtFilterTime[chIndex].Text) > 65535)
+			if(!Int32.TryParse(txtFilterTime[chIndex].Text, out iVal))
+			{
+				GetFilterTime(chIndex);  // not a number: show the module's value again
+				return;
+			}
+			if(iVal > 65535)
 				iVal = 65535;
-			else
-                iVal = Convert.ToInt32(txtFilterTime[chIndex].Text);
+			else if(iVal < 0)
+				iVal = 0;
             
             status = CFProtocol.SetLowPassFilter_CF(gIO, ref dbg, chIndex, iVal);
             if (status == CFProtocol.NoError)
@@ -859,11 +871,19 @@ namespace LANNOTRA
             short status = 0;
             CmdDebug dbg = new CmdDebug("SetFreqTimeout");
             short val;
+            int iVal;
 
-			if(System.Convert.ToInt16(txtFreqTimeout.Text) > 255)
+			if(!Int32.TryParse(txtFreqTimeout.Text, out iVal))
+			{
+				GetFreqTimeout();  // not a number: show the module's value again
+				return;
+			}
+			if(iVal > 255)
 				val = 255;
+			else if(iVal < 0)
+				val = 0;
 			else
-				val = System.Convert.ToInt16(txtFreqTimeout.Text);
+				val = (short)iVal;
 
             status = CFProtocol.SetFreqTimeout_CF(gIO, ref dbg, val);
             if (status == CFProtocol.NoError)
