@@ -75,7 +75,7 @@ namespace LANNOTRA
                             else
                             {
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i - 1), Protocol.CH_M_PERIOD);
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_M_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_M_PERIOD);
                             }
                             break;
                     } break;
@@ -87,13 +87,13 @@ namespace LANNOTRA
                         case Protocol.CH_M_PERIOD: // M period
                             if ((i % 2) == 0)
                             {
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_T_COUNTER);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_T_COUNTER);
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i + 1), Protocol.CH_T_COUNTER);
                             }
                             else
                             {
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i - 1), Protocol.CH_T_COUNTER);
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_T_COUNTER);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_T_COUNTER);
                             }
                             break;
                         case Protocol.CH_T_COUNTER: // T counter
@@ -102,13 +102,13 @@ namespace LANNOTRA
                         case Protocol.CH_TM_PERIOD: // TM period
                             if ((i % 2) == 0)
                             {
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_T_COUNTER);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_T_COUNTER);
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i + 1), Protocol.CH_T_COUNTER);
                             }
                             else
                             {
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i - 1), Protocol.CH_T_COUNTER);
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_T_COUNTER);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_T_COUNTER);
                             }
                             break;
                     } break;
@@ -120,26 +120,26 @@ namespace LANNOTRA
                         case Protocol.CH_M_PERIOD: // M period
                             if ((i % 2) == 0)
                             {
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_T_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_T_PERIOD);
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i + 1), Protocol.CH_T_PERIOD);
                             }
                             else
                             {
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i - 1), Protocol.CH_T_PERIOD);
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)i, Protocol.CH_T_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_T_PERIOD);
                             }
                             break;
                         case Protocol.CH_T_COUNTER: // T counter
                         case Protocol.CH_TM_PERIOD: // TM period
                             if ((i % 2) == 0)
                             {
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_T_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_T_PERIOD);
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i + 1), Protocol.CH_T_PERIOD);
                             }
                             else
                             {
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i - 1), Protocol.CH_T_PERIOD);
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)i, Protocol.CH_T_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_T_PERIOD);
                             }
                             break;
                         case Protocol.CH_T_PERIOD: // T period
@@ -153,13 +153,13 @@ namespace LANNOTRA
                         case Protocol.CH_M_PERIOD: // M period
                             if ((i % 2) == 0)
                             {
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_TM_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_TM_PERIOD);
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i + 1), Protocol.CH_TM_PERIOD);
                             }
                             else
                             {
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i - 1), Protocol.CH_TM_PERIOD);
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)i, Protocol.CH_TM_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_TM_PERIOD);
                             }
                             break;
                         case Protocol.CH_TM_PERIOD: // TM period
@@ -168,13 +168,13 @@ namespace LANNOTRA
                         case Protocol.CH_T_PERIOD: // T period
                             if ((i % 2) == 0)
                             {
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i), Protocol.CH_TM_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_TM_PERIOD);
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i + 1), Protocol.CH_TM_PERIOD);
                             }
                             else
                             {
                                 status = Protocol.SetChTypeCode(gIO, ref dbg, (short)(i - 1), Protocol.CH_TM_PERIOD);
-                                status = Protocol.SetChTypeCode(gIO, ref dbg, (short)i, Protocol.CH_TM_PERIOD);
+                                status = Protocol.SetChTypeCode(gIO, ref dbg, i, Protocol.CH_TM_PERIOD);
                             }
                             break;
                     } break;
@@ -534,7 +534,7 @@ namespace LANNOTRA
             status = CFProtocol.GetStopCntOnOvflow_CF(gIO, ref dbg, ref sVal);
             if (status == CFProtocol.NoError)
             {
-                Protocol.toBinary((uint)(UInt16)sVal, ChannelCount, StopOnOvf);
+                Protocol.toBinary((UInt16)sVal, ChannelCount, StopOnOvf);
 
                 activated = false;
                 for (int i = 0; i < ChannelCount; i++)
@@ -627,7 +627,7 @@ namespace LANNOTRA
             status = CFProtocol.GetCounterStatus_CF(gIO, ref dbg, -1, ref sVal);
             if (status == CFProtocol.NoError)
             {
-                Protocol.toBinary((uint)(UInt16)sVal, ChannelCount, CntEnBit);
+                Protocol.toBinary((UInt16)sVal, ChannelCount, CntEnBit);
 
                 activated = false;
                 for (int i = 0; i < ChannelCount; i++)
@@ -685,7 +685,7 @@ namespace LANNOTRA
             status = CFProtocol.GetXOR_CF(gIO, ref dbg, ref sVal);
             if (status == CFProtocol.NoError)
             {
-                Protocol.toBinary((uint)(UInt16)sVal, ChannelCount, XORBit);
+                Protocol.toBinary((UInt16)sVal, ChannelCount, XORBit);
 
                 activated = false;
                 for (int i = 0; i < ChannelCount; i++)
@@ -740,7 +740,7 @@ namespace LANNOTRA
             status = CFProtocol.GetFreqMode_CF(gIO, ref dbg, ref sVal);
             if (status == CFProtocol.NoError)
             {
-                Protocol.toBinary((uint)(UInt16)sVal, ChannelCount, HiFreqBit);
+                Protocol.toBinary((UInt16)sVal, ChannelCount, HiFreqBit);
 
                 activated = false;
                 for (int i = 0; i < ChannelCount; i++)
@@ -794,7 +794,7 @@ namespace LANNOTRA
             status = CFProtocol.GetFilterStatus_CF(gIO, ref dbg, ref sVal);
             if (status == CFProtocol.NoError)
             {
-                Protocol.toBinary((uint)(UInt16)sVal, ChannelCount, LPFBit);
+                Protocol.toBinary((UInt16)sVal, ChannelCount, LPFBit);
 
                 activated = false;
                 for (int i = 0; i < ChannelCount; i++)

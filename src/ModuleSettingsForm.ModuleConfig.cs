@@ -53,15 +53,13 @@ namespace LANNOTRA
         {
             try
             {
-                byte input = 0;
                 short _Result = 0;
 
                 if (gIO.isRemote && iniCtrl != null)
                     iniCtrl.ToRemote();
                 else
                 {
-                    input = 0;
-                    _Result = ioConfig.UpdateModuleConfig(input);
+                    _Result = ioConfig.UpdateModuleConfig(0);
                     if (_Result != 0)
                     {
                         runFlag = false;

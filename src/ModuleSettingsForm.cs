@@ -292,7 +292,6 @@ namespace LANNOTRA
         #region Config ID
         private void ConfigID()
         {
-            int i = 10;
             try
             {
                 String ID = gIO.module.ID;
@@ -301,7 +300,7 @@ namespace LANNOTRA
                 supportDelay = true;  //Enable Delay
 
                 ioConfig = new ConfigCtrl(gIO, OfflineFlag, supportParity, supportDelay, supportModbusEngineer, supportModuleTypeCode);
-                ((TabPage)tab84.TabPages[0]).Controls.Add(ioConfig);
+                tab84.TabPages[0].Controls.Add(ioConfig);
                 ioConfig.GetConfig(ref useTT, ref useFF);
 
                 if (gIO.ifDebug == 0)
@@ -550,15 +549,6 @@ namespace LANNOTRA
 
         private void RunMonitor()
         {
-            Int16 runCnt = 0;
-            Byte overflow = 0;
-            Int32 lineValue = 0;
-            Single f = 0;
-            Int16 rtn = 0;
-            Int64 v = 0;
-            UInt32 cnt;
-            UInt16 cnth;
-            UInt16 cntl;
             while ((runFlag))
             {
                 Thread.Sleep(2);
@@ -578,7 +568,6 @@ namespace LANNOTRA
             TextBox[] lbDICntVal = { txtVal0, txtVal1, txtVal2, txtVal3, txtVal4, txtVal5, txtVal6, txtVal7 };
             Label[] lbOverflow = { lbOVF0, lbOVF1, lbOVF2, lbOVF3, lbOVF4, lbOVF5, lbOVF6, lbOVF7 };
 
-            UInt32 v = 0;
             Single f = 0;
             Int32 value = 0;
             Int16 overflow = 0;
@@ -721,7 +710,7 @@ namespace LANNOTRA
         {
             if (frmActivated && activated)
             {
-                switch ((Byte)cboDataFormat.SelectedIndex)
+                switch (cboDataFormat.SelectedIndex)
                 {
                     case 0: //"DataRef_Unsigned Long"
                         ioConfig.SetFFBit(0, 0); ioConfig.SetFFBit(1, 0);
