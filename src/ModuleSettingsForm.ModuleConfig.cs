@@ -12,7 +12,7 @@ namespace LANNOTRA
             short timeout = 0;
 
             stat = CFProtocol.GetFreqTimeout_CF(gIO, ref dbg, ref timeout);
-            if (stat == 0)
+            if (stat == CFProtocol.NoError)
                 txtFreqTimeout.Text = timeout.ToString();
         }
 
@@ -39,7 +39,7 @@ namespace LANNOTRA
             CmdDebug dbg = new CmdDebug("GetDI_XOR_LPF");
 
             stat = CFProtocol.ReadDI_XOR_LPF(gIO, ref dbg, ref DIVal, ref LPFVal, DIArray, LPFArray);
-            if (stat == 0)
+            if (stat == CFProtocol.NoError)
             {
                 for (int i = 0; i < ChannelCount; i++)
                 {
@@ -53,14 +53,14 @@ namespace LANNOTRA
         {
             try
             {
-                short _Result = 0;
+                short result = 0;
 
                 if (gIO.isRemote && iniCtrl != null)
                     iniCtrl.ToRemote();
                 else
                 {
-                    _Result = ioConfig.UpdateModuleConfig(0);
-                    if (_Result != 0)
+                    result = ioConfig.UpdateModuleConfig(0);
+                    if (result != 0)
                     {
                         runFlag = false;
                         this.Close();
@@ -69,9 +69,9 @@ namespace LANNOTRA
                     LoadConfig(gIO);
                 }
             }
-            catch (Exception _ex)
+            catch (Exception err)
             {
-                EventCenter.Raise(_ex.Message, "Show type code error");
+                EventCenter.Raise(err.Message, "Show type code error");
             }
         }
 
@@ -121,7 +121,7 @@ namespace LANNOTRA
                     value += (short)(BatteryBackup[i] << i);
                 }
                 stat = CFProtocol.EnableBatteryBackup_CF(gIO, ref dbg, value);
-                if (stat == 0)
+                if (stat == CFProtocol.NoError)
                     GetBatteryBackup();
             }
         }
@@ -134,7 +134,7 @@ namespace LANNOTRA
             CmdDebug dbg = new CmdDebug("GetBatteryBackup");
 
             stat = CFProtocol.GetBatteryBackup_CF(gIO, ref dbg, ref value);
-            if (stat == 0)
+            if (stat == CFProtocol.NoError)
             {
                 Protocol.toBinary((ushort)value, ChannelCount, BatteryBackup);
                 activated = false;

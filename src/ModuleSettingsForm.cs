@@ -565,8 +565,8 @@ namespace LANNOTRA
      
         private Int16 ReadCF()
         {
-            TextBox[] lbDICntVal = { txtVal0, txtVal1, txtVal2, txtVal3, txtVal4, txtVal5, txtVal6, txtVal7 };
-            Label[] lbOverflow = { lbOVF0, lbOVF1, lbOVF2, lbOVF3, lbOVF4, lbOVF5, lbOVF6, lbOVF7 };
+            TextBox[] txtVal = { txtVal0, txtVal1, txtVal2, txtVal3, txtVal4, txtVal5, txtVal6, txtVal7 };
+            Label[] lbOVF = { lbOVF0, lbOVF1, lbOVF2, lbOVF3, lbOVF4, lbOVF5, lbOVF6, lbOVF7 };
 
             Single f = 0;
             Int32 value = 0;
@@ -584,16 +584,16 @@ namespace LANNOTRA
                     switch ((ioType)useChTypeCode[i])
                     {
                         case ioType.counter32:
-                            lbDICntVal[i].Text = ((UInt32)value).ToString();
+                            txtVal[i].Text = ((UInt32)value).ToString();
                             break;
                         case ioType.counter:
                             if (useDataFormat == 0)
-                                lbDICntVal[i].Text = f.ToString();
+                                txtVal[i].Text = f.ToString();
                             else
-                                lbDICntVal[i].Text = ((UInt32)value).ToString();
+                                txtVal[i].Text = ((UInt32)value).ToString();
                             break;
                         default:
-                            lbDICntVal[i].Text = value.ToString();
+                            txtVal[i].Text = value.ToString();
                             break;
                     }
                 }
@@ -604,13 +604,13 @@ namespace LANNOTRA
                 {
                     if (OV[i] > 0)
                     {
-                        lbOverflow[i].BackColor = Color.Red;
+                        lbOVF[i].BackColor = Color.Red;
                     }
                     else
                     {
-                        lbOverflow[i].BackColor = Color.White;
+                        lbOVF[i].BackColor = Color.White;
                     }
-                    lbOverflow[i].Text = OV[i].ToString();
+                    lbOVF[i].Text = OV[i].ToString();
                 }
             }
             return rtn;
